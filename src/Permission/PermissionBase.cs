@@ -40,8 +40,8 @@ namespace SPCommon.Permission
         string statusId;
         string closeCode;
         /// <summary>
-        /// Never assigned in the shown code, so it stays null and the role loop below would throw
-        /// on it.
+        /// The workflow's role group names (tbl_permission_rolegroup) that the current user is a
+        /// member of, set in the constructor before GetData reads it.
         /// </summary>
         readonly List<string> roleList;
 
@@ -174,6 +174,8 @@ namespace SPCommon.Permission
             // Field values are set before GetItem and GetData run, because BuildBasicCaml reads
             // them through the properties.
             currentUserId = CommonMethods.IdentityName();
+            SPGroupCollection groups = SPContext.Current.Web.CurrentUser.Groups;
+            roleList = PermissionRoleGroup.GetRoleGroupName(wfId).FindAll(name => Enumerable.Range(0, groups.Count).Any(i => groups[i].Name == name));
             itemsDict = GetItem(wfId, statusId);
             // GetData returns null when the query throws; ConventToEntity then fails on dt.Rows,
             // logs it and yields an empty list, so every check returns false.
