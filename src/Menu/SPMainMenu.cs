@@ -88,15 +88,15 @@ namespace SPCommon.Menu
                 }
                 else
                 {
-                    // Non-admin path: the rights table holds only navigation_id values. It is
-                    // turned into an OR query on the list's ID (Counter) field, so only permitted
-                    // entries are loaded.
+                    // Non-admin path: the rights table holds only navigation_id values. Their
+                    // values are turned into an OR query on the list's ID (Counter) field, so only
+                    // permitted entries are loaded.
                     DataSet dsright = SearchMeunByPower(strsiteAdmin, arrRoles);
                     if (dsright != null && dsright.Tables.Count > 0 && dsright.Tables[0].Rows.Count > 0)
                     {
                         DataTable dtright = dsright.Tables[0];
                         SPSearchManager gspsm = new SPSearchManager();
-                        DataTable dtqxadmin = gspsm.SearchListToTable(listName, SPCommon.SPMgrQuery.RetSPQueryForOr(dtright, strID, "Counter"));
+                        DataTable dtqxadmin = gspsm.SearchListToTable(listName, SPCommon.SPMgrQuery.RetSPQueryForOr(dtright, "navigation_id", strID, "Counter"));
                         // Only top-level entries are copied. Permitted children are loaded but not
                         // added to the returned table.
                         DataRow[] drs = dtqxadmin.Select("parent_id=0 and (" + strlishi + ")");
