@@ -81,6 +81,17 @@ namespace SPCommon.Tests
         }
 
         [Fact]
+        public void QueryErrorsAreLoggedToTheSiteLogAndAnswerFalse()
+        {
+            SPWeb web = Site.Open();
+            web.NewList("tbl_permission_content", "wf_id", "status_id");
+            SPList log = web.NewList("tbl_site_log", "source", "content");
+            Assert.False(new PermissionService("S", "F1", "2", "0").Visiblable(Save));
+            Assert.Equal("PermissionBase: GetData", log.Items[0]["source"]);
+            Assert.Equal("PermissionBase: ConventToEntity", log.Items[1]["source"]);
+        }
+
+        [Fact]
         public void ContentSaveAddsThenUpdates()
         {
             SPList content = Open();
