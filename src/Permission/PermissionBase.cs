@@ -91,7 +91,7 @@ namespace SPCommon.Permission
         private CamlExpression BuildBasicCaml
         {
             // Builds wf_id AND status_id AND (role1 OR role2 ...); with no roles the role clause
-            // is left out and every role's rows match.
+            // is left out, and GetOptionValue answers false for a user with no role.
             get
             {
                 CamlExpression exp = null;
@@ -206,7 +206,7 @@ namespace SPCommon.Permission
                 itemId = ItemsDict[function];             
 
             //無任何角色資訊和權限資料
-            if (PermissionList == null || PermissionList.Any() == false || string.IsNullOrEmpty(itemId))
+            if (RoleList.Any() == false || PermissionList == null || PermissionList.Any() == false || string.IsNullOrEmpty(itemId))
                 return flag;
             
             #endregion

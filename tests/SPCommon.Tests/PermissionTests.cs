@@ -63,6 +63,15 @@ namespace SPCommon.Tests
         }
 
         [Fact]
+        public void AUserInNoRoleGroupOfTheWorkflowGetsNothing()
+        {
+            Open("S 2 0 Managers 1 1");
+            SPContext.Current.Web.CurrentUser = new SPUser("dom\\bob", "Bob");
+            Assert.False(new PermissionService("S", "F1", "2", "0").Visiblable(Save));
+            Assert.False(new PermissionService("S", "F1", "2", "0").Writeable(Save));
+        }
+
+        [Fact]
         public void CloseCodeZeroIsTriedOnlyWhenTheCodeHasNoRows()
         {
             Open("S 2 5 Desk 0 0", "S 2 0 Desk 1 1");
