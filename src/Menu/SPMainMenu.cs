@@ -146,7 +146,7 @@ namespace SPCommon.Menu
                 // Top-level entries only. The empty type argument makes the query filter on
                 // parent_id alone.
                 DataSet dsew = SearchMeunByParentId("0", strRetMsg);     
-                if (dsew == null || dsew.Tables.Count == 0) return dsreturn;
+                if (dsew == null || dsew.Tables.Count == 0 || dsew.Tables[0].Rows.Count == 0) return dsreturn;
                 DataRow[] drws = dsew.Tables[0].Select(strlishi, strsort);
                 foreach (DataRow dw in drws)
                 {
@@ -207,7 +207,7 @@ namespace SPCommon.Menu
                 if (Common.CommonMethods.IsSiteAdmin(ref strsiteAdmin, ref strRoles) || strsiteAdmin.Equals("SHAREPOINT\\system"))
                 {
                     DataSet dsew = SearchMeunByParentId("0", strRetMsg);
-                    if (dsew == null || dsew.Tables.Count == 0) return sb.ToString();
+                    if (dsew == null || dsew.Tables.Count == 0 || dsew.Tables[0].Rows.Count == 0) return sb.ToString();
                     DataRow[] drws = dsew.Tables[0].Select(strlishi, strsort);
                     int idapd = 0;
                     foreach (DataRow dw in drws)

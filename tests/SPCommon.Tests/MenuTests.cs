@@ -91,6 +91,17 @@ namespace SPCommon.Tests
         }
 
         [Fact]
+        public void AdminTreeAndMenuAreEmptyOnANewNavigationList()
+        {
+            Site.Open(Admin, true);
+            SPMainMenu menu = new SPMainMenu();
+            menu.CreateTable();
+            new SPMenuRight().CreateTable();
+            Assert.Equal("", menu.GetTreeData());
+            Assert.Equal(0, menu.GetShowMenuData().Tables.Count);
+        }
+
+        [Fact]
         public void UserTreeHasGrantedEntriesAndTheirGrantedChildren()
         {
             SPMainMenu menu = Open(Eve);
