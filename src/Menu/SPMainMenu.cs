@@ -161,10 +161,10 @@ namespace SPCommon.Menu
                         DataRow[] drchilds = dschild.Tables[0].Select("", strsort);
                         foreach (DataRow childdr in drchilds)
                         {
-                            // The URL attribute carries the entry as "AddOneTag[id;name;link]".
-                            // Example: id 12, name Mail, link /mail gives
+                            // The URL attribute carries the entry as "AddOneTag[id;name;link]",
+                            // name and link escaped. Example: id 12, name Mail, link /mail gives
                             // AddOneTag[12;Mail;/mail].
-                            string strthisurl = "AddOneTag[" + childdr[strID].ToString() + ";" + SecurityElement.Escape(childdr[strname].ToString()) + ";" + childdr[strslink].ToString() + "]";
+                            string strthisurl = "AddOneTag[" + childdr[strID].ToString() + ";" + SecurityElement.Escape(childdr[strname].ToString()) + ";" + SecurityElement.Escape(childdr[strslink].ToString()) + "]";
                             // The name is HTML-encoded first, then XML-escaped. The Caption holds
                             // HTML that is itself stored inside an XML attribute, so it passes
                             // through two decoding layers.
@@ -248,9 +248,8 @@ namespace SPCommon.Menu
                     ztd += strth == "" ? "" : strth + ";";
                     string strgroup = drrr["JobId"].ToString();
                     ztd += strgroup == "" ? "" : strgroup + ";";
-                    ztd += drrr["JobId"].ToString();
-                    ztd += drrr["OrganizationId"].ToString();
-                    ztd += drrr["RoleId"].ToString();
+                    ztd += drrr["OrganizationId"].ToString() == "" ? "" : drrr["OrganizationId"] + ";";
+                    ztd += drrr["RoleId"].ToString() == "" ? "" : drrr["RoleId"] + ";";
 
                     // arrRoles stays null when the user has no organisation data. Then only rights
                     // granted directly to the user count.
@@ -386,13 +385,15 @@ namespace SPCommon.Menu
                 String ztd = "";
                 string strqq = dr["company"].ToString();
                 ztd = strqq == "" ? "" : strqq + ";";
+                string strww = dr["filiale"].ToString();
+                ztd += strww == "" ? "" : strww + ";";
                 string strwstrww = dr["department"].ToString();
                 ztd += strwstrww == "" ? "" : strwstrww + ";";
                 string streo = dr["office"].ToString();
                 ztd += streo == "" ? "" : streo + ";";
-                ztd += dr["JobId"].ToString();
-                ztd += dr["OrganizationId"].ToString();
-                ztd += dr["RoleId"].ToString();
+                ztd += dr["JobId"].ToString() == "" ? "" : dr["JobId"] + ";";
+                ztd += dr["OrganizationId"].ToString() == "" ? "" : dr["OrganizationId"] + ";";
+                ztd += dr["RoleId"].ToString() == "" ? "" : dr["RoleId"] + ";";
 
                 if (ztd.Trim().Length > 0)
                     arrRoles = ztd.Split(';');
@@ -476,7 +477,8 @@ namespace SPCommon.Menu
             DataRow[] drssaa = null;
             if (dtrightuser != null && dtrightuser.Rows.Count > 0)
             {
-              // Only user rows with isshow=1 grant visibility.
+              // Only user rows with isshow=1 grant visibility; the other user rows deny the entry
+              // even where a role grants it.
               drssbb = dtrightuser.Select("isshow=1");
               drssaa = dtrightuser.Select("isshow<>1");
             }
@@ -502,7 +504,7 @@ namespace SPCommon.Menu
                     DataRow drww = drrr;
                     if (dttwo.Select("navigation_id =" + drww["navigation_id"].ToString()).Length == 0)
                     {
-                        if ("1".Equals(drww["isshow"].ToString()))
+                        if ("1".Equals(drww["isshow"].ToString()) && (drssaa == null || !drssaa.Any(d => d["navigation_id"].ToString().Equals(drww["navigation_id"].ToString()))))
                         {
                             DataRow dtwor = dttwo.NewRow();
                             dtwor["navigation_id"] = drww["navigation_id"];
@@ -851,9 +853,9 @@ namespace SPCommon.Menu
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                throw ex;
             }
             return dtMenus;
         }
@@ -912,9 +914,9 @@ namespace SPCommon.Menu
 
 
             }
-            catch
+            catch (Exception ex)
             {
-
+                throw ex;
             }
 
             return strRetID;

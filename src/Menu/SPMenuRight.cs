@@ -232,8 +232,7 @@ namespace SPCommon.Menu
             if (dt == null || dt.Rows.Count == 0)
                 return ret;
 
-            // The add result is discarded; this method always returns an empty string.
-            AddCommandOne(dt, listName);
+            ret = AddCommandOne(dt, listName).ToString();
             return ret;
         }
         /// <summary>
@@ -337,9 +336,12 @@ namespace SPCommon.Menu
                                 </And>
                            </Where>");
 
-            // Always keys on user_id, so on the role list this filter names a field that list does
-            // not define.
-            spquery.Query = string.Format(caml.ToString(), SecurityElement.Escape(suserid), struser_id, SecurityElement.Escape(smenuid), strnavigation_id);
+            // Any list name other than the user list is treated as the role list, so the first
+            // value is matched against role_id.
+            if (listName == listpowersName)
+                spquery.Query = string.Format(caml.ToString(), SecurityElement.Escape(suserid), struser_id, SecurityElement.Escape(smenuid), strnavigation_id);
+            else
+                spquery.Query = string.Format(caml.ToString(), SecurityElement.Escape(suserid), strrole_id, SecurityElement.Escape(smenuid), strnavigation_id);
             try
             {
                 if (listName != "")

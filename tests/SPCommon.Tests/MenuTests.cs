@@ -30,7 +30,7 @@ namespace SPCommon.Tests
             web.CurrentUser = new SPUser(login, login) { IsSiteAdmin = login == Admin };
             new SPGroup(9, "Desk").AddUser(web.CurrentUser);
             web.NewList("tbl_user_info", "user_id", "company", "filiale", "department", "office", "JobId", "OrganizationId", "RoleId")
-                .Add("user_id", Eve, "company", "C1");
+                .Add("user_id", Eve, "company", "C1", "filiale", "F1", "JobId", "J1", "OrganizationId", "O1", "RoleId", "R1");
             return menu;
         }
 
@@ -73,6 +73,11 @@ namespace SPCommon.Tests
             Assert.Equal(0, menu.DelData("3"));
             Assert.Equal("1,2,4,5", Ids(menu.SearchAllData(), "ID"));
 
+            // A row the list has no column for is rejected, and AddData says so.
+            DataTable rejected = Site.Table("parent_id", "slink", "colour");
+            rejected.Rows.Add("0", "/x", "red");
+            Assert.ThrowsAny<System.Exception>(() => menu.AddData(rejected, Admin));
+
             DataTable dt = new DataTable();
             menu.CreateTable(dt);
             Assert.Equal(8, dt.Columns.Count);
@@ -111,6 +116,8 @@ namespace SPCommon.Tests
             Grant("tbl_navigation_role_powers", "C1", "5", true);
             Grant("tbl_navigation_powers", Eve, "4", false);
             Assert.Equal("1,0,Desk;2,1,Tickets,/Tickets,,blank", menu.GetTreeData());
+            Grant("tbl_navigation_role_powers", "O1", "3", true);
+            Assert.Equal("1,0,Desk;2,1,Tickets,/Tickets,,blank;3,1,Queue,/Queue,,blank", menu.GetTreeData());
         }
 
         [Fact]
@@ -128,13 +135,15 @@ namespace SPCommon.Tests
         public void MenuMarkupAndBreadcrumbFollowTheEntries()
         {
             SPMainMenu menu = Open(Admin);
+            Add(menu, "Q&A", 1, 3, "Left");
             DataTable markup = menu.GetShowMenuData().Tables[0];
             Assert.Equal("<Group id='4' Caption='Reports' >", markup.Rows[0]["name"]);
             Assert.Equal("</Group>", markup.Rows[1]["name"]);
             Assert.Equal("<Group id='1' Caption='Desk' >", markup.Rows[2]["name"]);
             Assert.Contains("URL='AddOneTag[2;Tickets;/Tickets] '", (string)markup.Rows[3]["name"]);
             Assert.Contains("<Item id='3'", (string)markup.Rows[4]["name"]);
-            Assert.Equal(6, markup.Rows.Count);
+            Assert.Contains("URL='AddOneTag[6;Q&amp;A;/Q&amp;A] '", (string)markup.Rows[5]["name"]);
+            Assert.Equal(7, markup.Rows.Count);
 
             Assert.Equal("<li>Desk</li><li> &gt; </li><li class='current'>Tickets</li>", menu.SearchMeunSubToMainByid("2", 0));
             Assert.Equal("<li class='current'>Desk</li>", menu.SearchMeunSubToMainByid("1", 0));
@@ -150,9 +159,16 @@ namespace SPCommon.Tests
             Assert.False(menu.GetThisRightForCurrUser("", "2"));
 
             Grant("tbl_navigation_powers", Eve, "1", false);
+            Assert.False(menu.GetThisRightForCurrUser("", "1"));
             Grant("tbl_navigation_role_powers", "C1", "2", true);
             DataTable menus = menu.GetAuthoryMenus(Eve, new[] { "C1", "" });
             Assert.Equal("0,1,,,", Ids(menus, "isshow"));
+
+            // Rights through the user's branch and through each of job, organisation and role.
+            Grant("tbl_navigation_role_powers", "F1", "3", true);
+            Grant("tbl_navigation_role_powers", "R1", "4", true);
+            Assert.True(menu.GetThisRightForCurrUser("", "3"));
+            Assert.True(menu.GetThisRightForCurrUser("", "4"));
         }
 
         [Fact]
@@ -219,6 +235,8 @@ namespace SPCommon.Tests
             Assert.Empty(rights.SearchAll(rights.listpowersName).Rows);
             Assert.Equal(3, rights.DelData("3", rights.listrolepowersName));
             Assert.Equal("1,2", Ids(rights.SearchAll(rights.listrolepowersName), "ID"));
+            Assert.Equal(2, rights.DelDataByUseridAndMenuid("9", "2", rights.listrolepowersName));
+            Assert.Equal("1", Ids(rights.SearchAll(rights.listrolepowersName), "ID"));
 
             DataTable dt = new DataTable();
             rights.CreateTable(dt);
