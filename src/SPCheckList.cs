@@ -186,7 +186,7 @@ namespace SPCommon
                 string strLMax = GetListMaxLid(listName, sfiled);
                 long Lidno = 0;
 
-                long.TryParse(strLMax.Replace(sFirstPart, "").Trim(), out Lidno);
+                long.TryParse((string.IsNullOrEmpty(sFirstPart) ? strLMax : strLMax.Replace(sFirstPart, "")).Trim(), out Lidno);
                 // Reading the max and writing the new item are separate steps, so two callers at
                 // the same time can get the same number.
                 Lidno++;

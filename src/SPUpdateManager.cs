@@ -174,15 +174,18 @@ namespace SPCommon
                 SPListItemCollection commandC1;
                 if (s1 != null)
                 {
+                    // The query runs once. One row is written to every matched item; with several
+                    // rows, the i-th row is written to the i-th matched item.
+                    commandC1 = s1.GetItems(vQuery);
                     foreach (DataRow dr in dt.Rows)
                     {
-                        // The query is run again for each row, and every match is overwritten, so
-                        // the last row's values end up on all matched items.
-                        commandC1 = s1.GetItems(vQuery);
+                        int iRow = dt.Rows.IndexOf(dr);
                         if (commandC1 != null && commandC1.Count > 0)
                         {
                             foreach (SPListItem commandLI in commandC1)
                             {
+                                if (dt.Rows.Count > 1 && (iRow >= commandC1.Count || commandC1[iRow].ID != commandLI.ID))
+                                    continue;
                                 foreach (DataColumn dc in dt.Columns)
                                 {
                                     commandLI[dc.ColumnName] = dr[dc.ColumnName];
@@ -216,7 +219,8 @@ namespace SPCommon
                     commandC1 = s1.GetItems(vQuery);
                     int ColCount = commandC1.Count - 1;
                     // Deletes from the end so that removing an item does not shift the indexes
-                    // still to be visited. Failed deletes are skipped, yet true is still returned.
+                    // still to be visited. A failed delete is skipped and makes the result false.
+                    rValue = true;
                     for (int j = ColCount; j > -1; j--)
                     {
                         try
@@ -225,10 +229,10 @@ namespace SPCommon
                         }
                         catch
                         {
+                            rValue = false;
                         }
                     }
                     s1.Update();
-                    rValue = true;
                 }
             }
             catch (Exception E1)
@@ -324,9 +328,10 @@ namespace SPCommon
                 {
                     SPListItemCollection los = s1.Items;
 
-                    // Deletes from the end for the same reason; each failure is ignored, so the
-                    // list may not end up empty.
+                    // Deletes from the end for the same reason; a failed delete is skipped and
+                    // makes the result false, as the list is not empty.
                     int LosCount = los.Count - 1;
+                    sRe = true;
                     for (int j = LosCount; j > -1; j--)
                     {
                         try
@@ -335,11 +340,10 @@ namespace SPCommon
                         }
                         catch
                         {
+                            sRe = false;
                         }
                     }
                     s1.Update();
-
-                    sRe = true;
                 }
             }
             catch (Exception E1)

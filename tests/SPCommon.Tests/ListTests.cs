@@ -18,7 +18,7 @@ namespace SPCommon.Tests
         public int DelOne(SPQuery q) { return DelCommandOne(q, listName); }
         public bool DelMany(SPQuery q) { return DelCommand(q, listName); }
         public bool Exists(SPQuery q) { return CheckData(q, listName); }
-        public string NewLid() { return GetNewLid(listName, "lid", "", "KB"); }
+        public string NewLid(string prefix = "KB") { return GetNewLid(listName, "lid", "", prefix); }
     }
 
     public class ListTests
@@ -84,6 +84,13 @@ namespace SPCommon.Tests
             Assert.True(tickets.UpdMany(Where("lid", "A"), done));
             Assert.Equal(2, new SPSearchManager().SearchListToTable(Tickets.listName, Where("state", "done")).Rows.Count);
             Assert.False(tickets.UpdMany(Where("lid", "Z"), done));
+            // Several rows: each matched item takes its own row.
+            DataTable openDone = Site.Table("state");
+            openDone.Rows.Add("open");
+            openDone.Rows.Add("done");
+            Assert.True(tickets.UpdMany(Where("lid", "A"), openDone));
+            Assert.Equal(2, new SPSearchManager().SearchListToTable(Tickets.listName, Where("state", "done")).Rows[0]["ID"]);
+            Assert.Equal("open", All().Rows[0]["state"]);
 
             DataTable closed = Site.Table("state");
             closed.Rows.Add("closed");
@@ -125,6 +132,7 @@ namespace SPCommon.Tests
         {
             SPList list = Site.Open().NewList("tbl_ticket", "lid");
             Tickets tickets = new Tickets();
+            Assert.Equal("000000001", tickets.NewLid(""));
             Assert.Equal("KB000000001", tickets.NewLid());
 
             list.Add("lid", "KB000000041").Add("lid", "KB000000007");
