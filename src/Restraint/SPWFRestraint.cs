@@ -572,10 +572,10 @@ namespace SPCommon.Restraint
             dt.Columns.Add(strcurrent_status_id, typeof(string));
             dt.Columns.Add(strrestrict_type, typeof(string));
             dt.Columns.Add(straffect_status_id, typeof(string));
-            // relation_type, affect_wf_id and affect_next_status_id are typed int here, so copied
-            // values must parse as integers. The CAML filters above compare these same fields as
-            // text.
-            dt.Columns.Add(strrelation_type, typeof(int));
+            // relation_type holds text such as strLinkToWord. affect_wf_id and
+            // affect_next_status_id are typed int here, so copied values must parse as integers.
+            // The CAML filters above compare these same fields as text.
+            dt.Columns.Add(strrelation_type, typeof(string));
             dt.Columns.Add(straffect_wf_id, typeof(int));
             dt.Columns.Add(straffect_next_status_id, typeof(int));
             dt.Columns.Add(strauto_change, typeof(string));

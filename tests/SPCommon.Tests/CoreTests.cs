@@ -115,7 +115,8 @@ namespace SPCommon.Tests
             DataTable dt = new DataTable();
             restraint.CreateTable(dt);
             Assert.Equal(11, dt.Columns.Count);
-            Assert.Equal(typeof(int), dt.Columns[SPWFRestraint.strrelation_type].DataType);
+            dt.Rows.Add()[SPWFRestraint.strrelation_type] = SPWFRestraint.strLinkToWord;
+            Assert.Equal("上", dt.Rows[0][SPWFRestraint.strrelation_type]);
         }
 
         [Fact]
@@ -144,6 +145,14 @@ namespace SPCommon.Tests
             Assert.Equal("", SPMgrQuery.RetSPQueryForOr(new DataTable(), "ID", "Counter").Query);
             Assert.Equal("", SPMgrQuery.RetSPQueryForOr(ids, "key", "lid", "").Query);
             Assert.Equal(3, search.SearchListToTable("tbl_ticket", SPMgrQuery.RetSPQuery(null)).Rows.Count);
+
+            // A date goes into the query as ISO 8601, whatever the culture.
+            DataTable dates = new DataTable();
+            dates.Columns.Add("due", typeof(System.DateTime));
+            dates.Rows.Add(new System.DateTime(2026, 12, 14, 8, 30, 0));
+            Assert.Contains(">2026-12-14T08:30:00<", SPMgrQuery.RetSPQuery(dates).Query);
+            Assert.Contains(">2026-12-14T08:30:00<", SPMgrQuery.RetSPQueryForOr(dates, "due", "DateTime").Query);
+            Assert.Contains(">2026-12-14T08:30:00<", SPMgrQuery.RetSPQueryForOr(dates, "due", "due", "DateTime").Query);
 
             Assert.Equal("Text", SPMgrQuery.GetCamlTypeOf(typeof(string)));
             Assert.Equal("Number", SPMgrQuery.GetCamlTypeOf(typeof(int)));
