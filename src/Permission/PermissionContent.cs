@@ -46,8 +46,9 @@ namespace SPCommon.Permission
             _strclose_code = closeCode;
             _strrole_name = roleName;
 
-            // This is a snapshot taken here. Save decides add or update from it, so an item added
-            // after construction is added again rather than updated.
+            // This is a snapshot taken here. Save decides add or update from it; items this
+            // instance adds join it, while an item added elsewhere after construction is added
+            // again rather than updated.
             _PermissionContentDict = GetContentDict();
         }
 
@@ -86,6 +87,7 @@ namespace SPCommon.Permission
             DataTable dt = GetContentTable(itemId, writeable, visiblable);
 
             AddCommandOne(dt, PermissionContent.listName);
+            PermissionContentDict[itemId] = new PermissionOptionEntity() { Writeable = TrueString.Equals(writeable), Visiblable = TrueString.Equals(visiblable) };
         }
 
         /// <summary>
