@@ -35,7 +35,7 @@ namespace SPCommon
             foreach (DataRow dr in dt.Rows)
             {
                 caml = "<Eq><FieldRef Name='{1}' /><Value Type='"+sfieldtype+"'>{0}</Value></Eq>";
-                caml = string.Format(caml, SecurityElement.Escape(dr[sfield] is DateTime ? ((DateTime)dr[sfield]).ToString("s") : dr[sfield].ToString()),sfield);
+                caml = string.Format(caml, SecurityElement.Escape(CamlValue(dr[sfield])),sfield);
                 if (_where.Equals(""))
                     _where = caml;
                 else
@@ -73,7 +73,7 @@ namespace SPCommon
                 caml = "<Eq><FieldRef Name='{1}' /><Value Type='" + sfieldtype + "'>{0}</Value></Eq>";
                 // Values come from svaluefield while the filter names sfield, so a table column
                 // can feed a differently named list field.
-                caml = string.Format(caml, SecurityElement.Escape(dr[svaluefield] is DateTime ? ((DateTime)dr[svaluefield]).ToString("s") : dr[svaluefield].ToString()), sfield);
+                caml = string.Format(caml, SecurityElement.Escape(CamlValue(dr[svaluefield])), sfield);
                 if (_where.Equals(""))
                     _where = caml;
                 else
@@ -119,9 +119,9 @@ namespace SPCommon
                         vtype = GetCamlTypeOf(dc.DataType);
 
                     // Column types outside the mapping produce an empty Type attribute in the
-                    // Value element. A date is written in ISO 8601, as CAML reads it.
+                    // Value element.
                     caml = "<Eq><FieldRef Name='{1}' /><Value Type='" + vtype + "'>{0}</Value></Eq>";
-                    caml = string.Format(caml, SecurityElement.Escape(dr[dc.ColumnName] is DateTime ? ((DateTime)dr[dc.ColumnName]).ToString("s") : dr[dc.ColumnName].ToString()), dc.ColumnName);
+                    caml = string.Format(caml, SecurityElement.Escape(CamlValue(dr[dc.ColumnName])), dc.ColumnName);
                     if (_where.Equals(""))
                         _where = caml;
                     else
@@ -134,6 +134,14 @@ namespace SPCommon
                 spquery.Query = _where;
             }
             return spquery;
+        }
+        /// <summary>
+        /// A table value as CAML text: a date in ISO 8601, as CAML reads it, anything else as its
+        /// own string.
+        /// </summary>
+        private static string CamlValue(object value)
+        {
+            return value is DateTime ? ((DateTime)value).ToString("s") : value.ToString();
         }
         /// <summary>
         /// 返回 caml查询中对应的 类型名称

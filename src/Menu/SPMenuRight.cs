@@ -338,10 +338,7 @@ namespace SPCommon.Menu
 
             // Any list name other than the user list is treated as the role list, so the first
             // value is matched against role_id.
-            if (listName == listpowersName)
-                spquery.Query = string.Format(caml.ToString(), SecurityElement.Escape(suserid), struser_id, SecurityElement.Escape(smenuid), strnavigation_id);
-            else
-                spquery.Query = string.Format(caml.ToString(), SecurityElement.Escape(suserid), strrole_id, SecurityElement.Escape(smenuid), strnavigation_id);
+            spquery.Query = string.Format(caml.ToString(), SecurityElement.Escape(suserid), listName == listpowersName ? struser_id : strrole_id, SecurityElement.Escape(smenuid), strnavigation_id);
             try
             {
                 if (listName != "")
