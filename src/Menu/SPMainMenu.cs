@@ -39,7 +39,7 @@ namespace SPCommon.Menu
         /// DataTable.Select filter shared by every menu query. Only entries placed at All or Left
         /// are kept, so entries at any other position never reach the tree or the menu.
         /// </summary>
-        private string strlishi = "position = 'All' Or position= 'Left'";
+        private string strPositionFilter = "position = 'All' Or position= 'Left'";
         
 
         /// <summary>
@@ -50,7 +50,6 @@ namespace SPCommon.Menu
         /// </summary>
         public DataTable GetShowTreeData()
         {
-            string strRetMsg = "";
             DataTable dtreturn = new DataTable();
             dtreturn.Columns.Add(strID, typeof(int));
             dtreturn.Columns.Add(strname, typeof(string));
@@ -62,15 +61,15 @@ namespace SPCommon.Menu
             dtreturn.Columns.Add(strPosition, typeof(string));
             try
             {
-                string strsiteAdmin = "";
+                string struserid = "";
                 string[] arrRoles = null;
                 SPCheckList gCheck = new SPCheckList();
-                if (gCheck.IsSiteAdmin(ref strsiteAdmin, ref arrRoles))
+                if (gCheck.IsSiteAdmin(ref struserid, ref arrRoles))
                 {
                     DataTable dt = SearchAllData();
                     if (dt == null || dt.Rows.Count == 0) return dtreturn;
 
-                    DataRow[] drs = dt.Select(strlishi);
+                    DataRow[] drs = dt.Select(strPositionFilter);
 
                     foreach (DataRow dr in drs)
                     {
@@ -91,15 +90,15 @@ namespace SPCommon.Menu
                     // Non-admin path: the rights table holds only navigation_id values. Their
                     // values are turned into an OR query on the list's ID (Counter) field, so only
                     // permitted entries are loaded.
-                    DataSet dsright = SearchMeunByPower(strsiteAdmin, arrRoles);
+                    DataSet dsright = SearchMeunByPower(struserid, arrRoles);
                     if (dsright != null && dsright.Tables.Count > 0 && dsright.Tables[0].Rows.Count > 0)
                     {
                         DataTable dtright = dsright.Tables[0];
                         SPSearchManager gspsm = new SPSearchManager();
-                        DataTable dtqxadmin = gspsm.SearchListToTable(listName, SPCommon.SPMgrQuery.RetSPQueryForOr(dtright, "navigation_id", strID, "Counter"));
+                        DataTable dtpermitted = gspsm.SearchListToTable(listName, SPCommon.SPMgrQuery.RetSPQueryForOr(dtright, "navigation_id", strID, "Counter"));
                         // Only top-level entries are copied. Permitted children are loaded but not
                         // added to the returned table.
-                        DataRow[] drs = dtqxadmin.Select("parent_id=0 and (" + strlishi + ")");
+                        DataRow[] drs = dtpermitted.Select("parent_id=0 and (" + strPositionFilter + ")");
                         if (drs == null || drs.Length == 0) return dtreturn;
 
                         foreach (DataRow dr in drs)
@@ -134,28 +133,25 @@ namespace SPCommon.Menu
         /// </summary>
         public DataSet GetShowMenuData()//获取可用菜单dataset数据
         {
-            string strRetMsg = "";
+            string strmenutype = "";
             DataSet dsreturn = new DataSet();
             DataTable dtreturn = new DataTable();
             dtreturn.Columns.Add(strname, typeof(string));
             try
             {
-                string strsiteAdmin = "";
-                string[] arrRoles = null;
-                SPCheckList gCheck = new SPCheckList();
                 // Top-level entries only. The empty type argument makes the query filter on
                 // parent_id alone.
-                DataSet dsew = SearchMeunByParentId("0", strRetMsg);     
-                if (dsew == null || dsew.Tables.Count == 0 || dsew.Tables[0].Rows.Count == 0) return dsreturn;
-                DataRow[] drws = dsew.Tables[0].Select(strlishi, strsort);
-                foreach (DataRow dw in drws)
+                DataSet dstop = SearchMeunByParentId("0", strmenutype);     
+                if (dstop == null || dstop.Tables.Count == 0 || dstop.Tables[0].Rows.Count == 0) return dsreturn;
+                DataRow[] drstop = dstop.Tables[0].Select(strPositionFilter, strsort);
+                foreach (DataRow drtop in drstop)
                 {
-                    DataRow gxdr = dtreturn.NewRow();
+                    DataRow grouprow = dtreturn.NewRow();
                     // Escape keeps quotes and angle brackets in a name from breaking the Caption
                     // attribute.
-                    gxdr[strname] = "<Group id='" + dw[strID].ToString() + "' Caption='" + SecurityElement.Escape(dw[strname].ToString()) + "' >";
-                    dtreturn.Rows.Add(gxdr);
-                    DataSet dschild = SearchMeunByParentId(dw[strID].ToString(), strRetMsg);
+                    grouprow[strname] = "<Group id='" + drtop[strID].ToString() + "' Caption='" + SecurityElement.Escape(drtop[strname].ToString()) + "' >";
+                    dtreturn.Rows.Add(grouprow);
+                    DataSet dschild = SearchMeunByParentId(drtop[strID].ToString(), strmenutype);
                     if (dschild != null && dschild.Tables.Count > 0 && dschild.Tables[0].Rows.Count > 0)
                     {
                         DataRow[] drchilds = dschild.Tables[0].Select("", strsort);
@@ -169,9 +165,9 @@ namespace SPCommon.Menu
                             // HTML that is itself stored inside an XML attribute, so it passes
                             // through two decoding layers.
                             string strcaptionname = SecurityElement.Escape(HttpUtility.HtmlEncode(childdr[strname].ToString()));
-                            DataRow gxdrwoy = dtreturn.NewRow();
-                            gxdrwoy[strname] = "<Item id='" + childdr[strID].ToString() + "' Caption='&lt;img alt =&quot;" + strcaptionname + "&quot; onclick=&quot;&quot;height=&quot;7&quot;width=&quot;8&quot; src=&quot;/_layouts/TORDETO_Resources/login/icon_left.gif&quot; style=&quot;cursor: hand;border-style: none&quot; /&gt;&nbsp;&nbsp;" + strcaptionname + " ' URL='" + strthisurl + " ' />";
-                            dtreturn.Rows.Add(gxdrwoy);
+                            DataRow itemrow = dtreturn.NewRow();
+                            itemrow[strname] = "<Item id='" + childdr[strID].ToString() + "' Caption='&lt;img alt =&quot;" + strcaptionname + "&quot; onclick=&quot;&quot;height=&quot;7&quot;width=&quot;8&quot; src=&quot;/_layouts/TORDETO_Resources/login/icon_left.gif&quot; style=&quot;cursor: hand;border-style: none&quot; /&gt;&nbsp;&nbsp;" + strcaptionname + " ' URL='" + strthisurl + " ' />";
+                            dtreturn.Rows.Add(itemrow);
                         }
                     }
 
@@ -195,85 +191,84 @@ namespace SPCommon.Menu
         public string GetTreeData()
         {
             StringBuilder sb = new StringBuilder();
-            string strRetMsg = "";
+            string strmenutype = "";
             try
             {
-                string strsiteAdmin = "";
+                string struserid = "";
                 string strRoles = "";
                 string[] arrRoles = null;
-                SPCheckList gCheck = new SPCheckList();
                 // The built-in system account is handled like an administrator and sees the whole
                 // tree.
-                if (Common.CommonMethods.IsSiteAdmin(ref strsiteAdmin, ref strRoles) || strsiteAdmin.Equals("SHAREPOINT\\system"))
+                if (Common.CommonMethods.IsSiteAdmin(ref struserid, ref strRoles) || struserid.Equals("SHAREPOINT\\system"))
                 {
-                    DataSet dsew = SearchMeunByParentId("0", strRetMsg);
-                    if (dsew == null || dsew.Tables.Count == 0 || dsew.Tables[0].Rows.Count == 0) return sb.ToString();
-                    DataRow[] drws = dsew.Tables[0].Select(strlishi, strsort);
-                    int idapd = 0;
-                    foreach (DataRow dw in drws)
+                    DataSet dstop = SearchMeunByParentId("0", strmenutype);
+                    if (dstop == null || dstop.Tables.Count == 0 || dstop.Tables[0].Rows.Count == 0) return sb.ToString();
+                    DataRow[] drstop = dstop.Tables[0].Select(strPositionFilter, strsort);
+                    int inode = 0;
+                    foreach (DataRow drtop in drstop)
                     {
                         // A separator goes before every top-level node except the first. Child
                         // nodes add their own leading ';'.
-                        if (idapd != 0)
+                        if (inode != 0)
                             sb.Append(";");
-                        idapd++;
-                        sb.Append(dw[strID].ToString() + "," + dw[strparent_id].ToString() + "," + dw[strname].ToString());
+                        inode++;
+                        sb.Append(drtop[strID].ToString() + "," + drtop[strparent_id].ToString() + "," + drtop[strname].ToString());
                         // Children are appended after their parent's top-level record. Within the
                         // recursion a node is written only after all its descendants, so deeper
                         // entries come first. Example: root 1 with child 2, whose child is 3,
                         // gives "1,0,A;3,2,C,/c,,blank;2,1,B".
-                        GetTreeChildNode(ref sb, dw[strID].ToString(), strRetMsg, 1);
+                        GetTreeChildNode(ref sb, drtop[strID].ToString(), strmenutype, 1);
                     }
                 }
                 else
                 {
                     // A user who cannot be identified gets an empty tree instead of an error.
-                    if (strsiteAdmin == null || strsiteAdmin.Trim() == "") return sb.ToString();
+                    if (struserid == null || struserid.Trim() == "") return sb.ToString();
 
-                    DataTable dtuser = new Common.UserInfo.UserInfo().getUserInfoByUserIDToTable(strsiteAdmin);
+                    DataTable dtuser = new Common.UserInfo.UserInfo().getUserInfoByUserIDToTable(struserid);
                     if (dtuser == null || dtuser.Rows.Count == 0)
                         return sb.ToString();
-                    DataRow drrr = dtuser.Rows[0];
+                    DataRow druser = dtuser.Rows[0];
                     // Collects the user's organisation values into a ';'-separated list that is
                     // then split into role ids. Each non-empty value ends with ';', so the split
                     // gives one candidate per value. Blank values add no segment.
-                    String ztd = "";
-                    string strqq = drrr["company"].ToString();
-                    ztd = strqq == "" ? "" : strqq + ";";
-                    string strww = drrr["filiale"].ToString();
-                    ztd += strww == "" ? "" : strww + ";";
-                    string streo = drrr["department"].ToString();
-                    ztd += streo == "" ? "" : streo + ";";
-                    string strth = drrr["office"].ToString();
-                    ztd += strth == "" ? "" : strth + ";";
-                    string strgroup = drrr["JobId"].ToString();
-                    ztd += strgroup == "" ? "" : strgroup + ";";
-                    ztd += drrr["OrganizationId"].ToString() == "" ? "" : drrr["OrganizationId"] + ";";
-                    ztd += drrr["RoleId"].ToString() == "" ? "" : drrr["RoleId"] + ";";
+                    String strroleids = "";
+                    string strcompany = druser["company"].ToString();
+                    strroleids = strcompany == "" ? "" : strcompany + ";";
+                    string strfiliale = druser["filiale"].ToString();
+                    strroleids += strfiliale == "" ? "" : strfiliale + ";";
+                    string strdepartment = druser["department"].ToString();
+                    strroleids += strdepartment == "" ? "" : strdepartment + ";";
+                    string stroffice = druser["office"].ToString();
+                    strroleids += stroffice == "" ? "" : stroffice + ";";
+                    string strjobid = druser["JobId"].ToString();
+                    strroleids += strjobid == "" ? "" : strjobid + ";";
+                    strroleids += druser["OrganizationId"].ToString() == "" ? "" : druser["OrganizationId"] + ";";
+                    strroleids += druser["RoleId"].ToString() == "" ? "" : druser["RoleId"] + ";";
 
                     // arrRoles stays null when the user has no organisation data. Then only rights
                     // granted directly to the user count.
-                    if (ztd.Trim().Length > 0)
-                        arrRoles = ztd.Split(';');
+                    if (strroleids.Trim().Length > 0)
+                        arrRoles = strroleids.Split(';');
 
-                    DataSet dsright = SearchMeunByPower(strsiteAdmin, arrRoles);
+                    DataSet dsright = SearchMeunByPower(struserid, arrRoles);
                     if (dsright != null && dsright.Tables.Count > 0 && dsright.Tables[0].Rows.Count > 0)
                     {
                         DataTable dtright = dsright.Tables[0];
                         SPSearchManager gspsm = new SPSearchManager();
                         // Loads all permitted entries at once. InitTreeChildNode then walks this
                         // in-memory table instead of querying the list for each level.
-                        DataTable dtqxfei = gspsm.SearchListToTable(listName, SPCommon.SPMgrQuery.RetSPQueryForOr(dtright, "navigation_id", strID, "Counter"));
-                        DataRow[] drws = dtqxfei.Select("parent_id=0 and (" + strlishi + ")", strsort);
-                        if (drws == null || drws.Length == 0) return sb.ToString();
-                        int idapd = 0;
-                        foreach (DataRow dw in drws)
+                        DataTable dtpermitted = gspsm.SearchListToTable(listName, SPCommon.SPMgrQuery.RetSPQueryForOr(dtright, "navigation_id", strID, "Counter"));
+                        DataRow[] drstop = dtpermitted.Select("parent_id=0 and (" + strPositionFilter + ")", strsort);
+                        if (drstop == null || drstop.Length == 0) return sb.ToString();
+                        int inode = 0;
+                        foreach (DataRow drtop in drstop)
                         {
-                            if (idapd != 0)
+                            if (inode != 0)
                                 sb.Append(";");
-                            idapd++;
-                            sb.Append(dw[strID].ToString() + "," + dw[strparent_id].ToString() + "," + dw[strname].ToString());
-                            InitTreeChildNode(ref sb, dw[strID].ToString(), dtqxfei, 1);
+                            inode++;
+                            sb.Append(drtop[strID].ToString() + "," + drtop[strparent_id].ToString() + "," + drtop[strname].ToString());
+                            InitTreeChildNode(ref sb, drtop[strID].ToString(), dtpermitted, 1);
                         }
 
                     }
@@ -333,10 +328,9 @@ namespace SPCommon.Menu
         private bool InitTreeChildNode(ref StringBuilder retsb, string classParentID, DataTable dtmenu, int Iconidx)
         {
             bool bresult = false;
-            DataTable dt = dtmenu;
             // classParentID is placed in the filter text unquoted. It always comes from an ID
             // column here, so it is numeric.
-            DataRow[] drs = dt.Select("parent_id=" + classParentID + " and (" + strlishi + ")", strsort);
+            DataRow[] drs = dtmenu.Select("parent_id=" + classParentID + " and (" + strPositionFilter + ")", strsort);
             if (drs != null && drs.Length != 0)
             {
                 bresult = true;
@@ -364,40 +358,38 @@ namespace SPCommon.Menu
         public bool GetThisRightForCurrUser(string struser, string vid)
         {
             bool blreturn = false;
-            string strRetMsg = "";
             try
             {
-                string strsiteAdmin = "";
+                string struserid = "";
                 string strRoles = "";
                 string[] arrRoles = null;
-                SPCheckList gCheck = new SPCheckList();
 
-                if (Common.CommonMethods.IsSiteAdmin(ref strsiteAdmin, ref strRoles) || strsiteAdmin.Equals("SHAREPOINT\\system"))
+                if (Common.CommonMethods.IsSiteAdmin(ref struserid, ref strRoles) || struserid.Equals("SHAREPOINT\\system"))
                 {
                     return true;
                 }
-                if (strsiteAdmin == null || strsiteAdmin.Trim() == "") return false;
-                Common.UserInfo.UserInfo gdw = new Common.UserInfo.UserInfo();
+                if (struserid == null || struserid.Trim() == "") return false;
+                Common.UserInfo.UserInfo userinfo = new Common.UserInfo.UserInfo();
 
-                DataTable dt = gdw.getUserInfoByUserIDToTable(strsiteAdmin);
+                DataTable dt = userinfo.getUserInfoByUserIDToTable(struserid);
                 if (dt == null || dt.Rows.Count == 0) return false;
-                DataRow dr = dt.Rows[0];
-                String ztd = "";
-                string strqq = dr["company"].ToString();
-                ztd = strqq == "" ? "" : strqq + ";";
-                string strww = dr["filiale"].ToString();
-                ztd += strww == "" ? "" : strww + ";";
-                string strwstrww = dr["department"].ToString();
-                ztd += strwstrww == "" ? "" : strwstrww + ";";
-                string streo = dr["office"].ToString();
-                ztd += streo == "" ? "" : streo + ";";
-                ztd += dr["JobId"].ToString() == "" ? "" : dr["JobId"] + ";";
-                ztd += dr["OrganizationId"].ToString() == "" ? "" : dr["OrganizationId"] + ";";
-                ztd += dr["RoleId"].ToString() == "" ? "" : dr["RoleId"] + ";";
+                DataRow druser = dt.Rows[0];
+                String strroleids = "";
+                string strcompany = druser["company"].ToString();
+                strroleids = strcompany == "" ? "" : strcompany + ";";
+                string strfiliale = druser["filiale"].ToString();
+                strroleids += strfiliale == "" ? "" : strfiliale + ";";
+                string strdepartment = druser["department"].ToString();
+                strroleids += strdepartment == "" ? "" : strdepartment + ";";
+                string stroffice = druser["office"].ToString();
+                strroleids += stroffice == "" ? "" : stroffice + ";";
+                strroleids += druser["JobId"].ToString() == "" ? "" : druser["JobId"] + ";";
+                strroleids += druser["OrganizationId"].ToString() == "" ? "" : druser["OrganizationId"] + ";";
+                strroleids += druser["RoleId"].ToString() == "" ? "" : druser["RoleId"] + ";";
 
-                if (ztd.Trim().Length > 0)
-                    arrRoles = ztd.Split(';');
-                DataSet dsright = SearchMeunByPower(strsiteAdmin, arrRoles);
+                if (strroleids.Trim().Length > 0)
+                    arrRoles = strroleids.Split(';');
+                DataSet dsright = SearchMeunByPower(struserid, arrRoles);
                 if (dsright != null && dsright.Tables.Count > 0 && dsright.Tables[0].Rows.Count > 0)
                 {
                     // Single quotes are doubled so the id can sit inside a DataTable.Select string
@@ -429,26 +421,26 @@ namespace SPCommon.Menu
             // sUserId must not be null here, because Equals is called on it.
             if (!sUserId.Equals(""))
             {
-                Common.User.SPCMDUser gc = new Common.User.SPCMDUser();
-                dtrightuser = gc.SearchByUserId(sUserId);               
+                Common.User.SPCMDUser cmduser = new Common.User.SPCMDUser();
+                dtrightuser = cmduser.SearchByUserId(sUserId);               
             }
 
-            DataTable dtone = new DataTable();
-            CreatePowerTable2(dtone);
-            Common.User.SPCMDRole cmdjs = new Common.User.SPCMDRole();          
+            DataTable dtroleright = new DataTable();
+            CreatePowerTable2(dtroleright);
+            Common.User.SPCMDRole cmdrole = new Common.User.SPCMDRole();          
             if (arrRoleIds != null && arrRoleIds.Length > 0)
             {
                 // Across roles the first row seen for an id is kept. Later roles cannot change it,
                 // and a first row with isshow other than "1" is dropped without being recorded.
                 foreach (string strroleid in arrRoleIds)
                 {
-                    DataTable dtright = cmdjs.SearchByRoleId(strroleid);
+                    DataTable dtright = cmdrole.SearchByRoleId(strroleid);
                     if (dtright != null && dtright.Rows.Count > 0)
                     {
                         foreach (DataRow drw in dtright.Rows)
                         {
                             bool bexist = false;
-                            foreach (DataRow dr in dtone.Rows)
+                            foreach (DataRow dr in dtroleright.Rows)
                             {
                                 if (dr["navigation_id"].ToString().Equals(drw["navigation_id"].ToString()))
                                 {
@@ -460,10 +452,10 @@ namespace SPCommon.Menu
                             {
                                 if ("1".Equals(drw["isshow"].ToString()))
                                 {
-                                    DataRow newrow = dtone.NewRow();
+                                    DataRow newrow = dtroleright.NewRow();
                                     newrow["navigation_id"] = drw["navigation_id"];
                                     newrow["isshow"] = drw["isshow"];
-                                    dtone.Rows.Add(newrow);
+                                    dtroleright.Rows.Add(newrow);
                                 }
                             }
 
@@ -471,49 +463,47 @@ namespace SPCommon.Menu
                     }
                 }
             }
-            DataTable dttwo = new DataTable();
-            CreatPowerTable(dttwo);
-            DataRow[] drssbb = null;
-            DataRow[] drssaa = null;
+            DataTable dtmenuids = new DataTable();
+            CreatPowerTable(dtmenuids);
+            DataRow[] drsshown = null;
+            DataRow[] drshidden = null;
             if (dtrightuser != null && dtrightuser.Rows.Count > 0)
             {
               // Only user rows with isshow=1 grant visibility; the other user rows deny the entry
               // even where a role grants it.
-              drssbb = dtrightuser.Select("isshow=1");
-              drssaa = dtrightuser.Select("isshow<>1");
+              drsshown = dtrightuser.Select("isshow=1");
+              drshidden = dtrightuser.Select("isshow<>1");
             }
-            if (drssbb != null && drssbb.Length > 0)
+            if (drsshown != null && drsshown.Length > 0)
             {
-                foreach (DataRow drxxxxxxxx in drssbb)
+                foreach (DataRow druser in drsshown)
                 {
-                    DataRow drww = drxxxxxxxx;
                     // Duplicate ids from the user rights are collapsed. The id is used unquoted in
                     // the filter, which fits the int column.
-                    if (dttwo.Select("navigation_id =" + drww["navigation_id"].ToString()).Length == 0)
+                    if (dtmenuids.Select("navigation_id =" + druser["navigation_id"].ToString()).Length == 0)
                     {
-                        DataRow dtwor = dttwo.NewRow();
-                        dtwor["navigation_id"] = drww["navigation_id"];
-                        dttwo.Rows.Add(dtwor);
+                        DataRow newrow = dtmenuids.NewRow();
+                        newrow["navigation_id"] = druser["navigation_id"];
+                        dtmenuids.Rows.Add(newrow);
                     }
                 }
             }
-            if (dtone != null && dtone.Rows.Count > 0)
+            if (dtroleright != null && dtroleright.Rows.Count > 0)
             {
-                foreach (DataRow drrr in dtone.Rows)
+                foreach (DataRow drrole in dtroleright.Rows)
                 {
-                    DataRow drww = drrr;
-                    if (dttwo.Select("navigation_id =" + drww["navigation_id"].ToString()).Length == 0)
+                    if (dtmenuids.Select("navigation_id =" + drrole["navigation_id"].ToString()).Length == 0)
                     {
-                        if ("1".Equals(drww["isshow"].ToString()) && (drssaa == null || !drssaa.Any(d => d["navigation_id"].ToString().Equals(drww["navigation_id"].ToString()))))
+                        if ("1".Equals(drrole["isshow"].ToString()) && (drshidden == null || !drshidden.Any(d => d["navigation_id"].ToString().Equals(drrole["navigation_id"].ToString()))))
                         {
-                            DataRow dtwor = dttwo.NewRow();
-                            dtwor["navigation_id"] = drww["navigation_id"];
-                            dttwo.Rows.Add(dtwor);
+                            DataRow newrow = dtmenuids.NewRow();
+                            newrow["navigation_id"] = drrole["navigation_id"];
+                            dtmenuids.Rows.Add(newrow);
                         }
                     }
                 }
             }
-            dsreturn.Tables.Add(dttwo);
+            dsreturn.Tables.Add(dtmenuids);
             return dsreturn;
 
         }
@@ -528,8 +518,8 @@ namespace SPCommon.Menu
             DataSet dsReturn = new DataSet();
             try
             {
-                int intmytpe = 0;
-                if (int.TryParse(strmyparentid, out intmytpe) && listName != "")
+                int intparentid = 0;
+                if (int.TryParse(strmyparentid, out intparentid) && listName != "")
                 {
                     SPQuery spquery = new SPQuery();
                     spquery.ViewFields = string.Format(@"<FieldRef Name='{0}'/><FieldRef Name='{1}'/><FieldRef Name='{2}'/><FieldRef Name='{3}'/><FieldRef Name='{4}'/><FieldRef Name='{5}'/><FieldRef Name='{6}'/><FieldRef Name='{7}'/>", strID, strtype, strname, strslink, strparent_id, strsrc, strsort, strPosition);
@@ -730,22 +720,22 @@ namespace SPCommon.Menu
                 {
                     nindex++;
                     string strparentid = dt.Rows[0][strparent_id].ToString();
-                    string strpareid = "";
-                    int ithostparentID = 0;
+                    string strparentpath = "";
+                    int iparentid = 0;
                     // Climbing stops at parent 0 or at a parent id that is not an integer. An
                     // unknown id returns "", so the chain simply starts at the next entry down.
-                    if (int.TryParse(strparentid, out ithostparentID) && ithostparentID != 0)
+                    if (int.TryParse(strparentid, out iparentid) && iparentid != 0)
                     {
-                        strpareid = SearchMeunSubToMainByid(strparentid, nindex);
+                        strparentpath = SearchMeunSubToMainByid(strparentid, nindex);
                     }
                     // Names are HTML-encoded because the result is inserted as markup.
                     string strnodename = HttpUtility.HtmlEncode(dt.Rows[0][strname].ToString());
-                    if (strpareid != "")
+                    if (strparentpath != "")
                     {
                         if (nindex == 1)
-                            strreturn = strpareid + "<li> &gt; </li><li class='current'>" + strnodename + "</li>";
+                            strreturn = strparentpath + "<li> &gt; </li><li class='current'>" + strnodename + "</li>";
                         else
-                            strreturn = strpareid + "<li> &gt; </li><li>" + strnodename + "</li>";
+                            strreturn = strparentpath + "<li> &gt; </li><li>" + strnodename + "</li>";
                     }
                     else
                     {
@@ -801,53 +791,51 @@ namespace SPCommon.Menu
             try
             {
 
-                DataTable dtMenuStyle = null;
+                DataTable dtUserRights = null;
                 if (sUserId != null && !sUserId.Equals(""))
                 {
-                    Common.User.SPCMDUser gc = new Common.User.SPCMDUser();
-                    dtMenuStyle = gc.SearchByUserId(sUserId);
+                    Common.User.SPCMDUser cmduser = new Common.User.SPCMDUser();
+                    dtUserRights = cmduser.SearchByUserId(sUserId);
                 }
                 if (ArrRoles != null && ArrRoles.Length > 0)
                 {
-                    DataTable dttwo = new DataTable();
-                    dttwo.Columns.Add("role_id");
+                    DataTable dtRoles = new DataTable();
+                    dtRoles.Columns.Add("role_id");
                     foreach (string strroleid in ArrRoles)
                     {
                         // Blank role ids are skipped so the OR query gets no empty condition.
                         if (strroleid == null || strroleid.Equals("")) continue;
-                        DataRow gxrow = dttwo.NewRow();
-                        gxrow["role_id"] = strroleid;
-                        dttwo.Rows.Add(gxrow);
+                        DataRow rolerow = dtRoles.NewRow();
+                        rolerow["role_id"] = strroleid;
+                        dtRoles.Rows.Add(rolerow);
                     }
                     SPSearchManager spsm = new SPSearchManager();
-                    DataTable dttwothis = spsm.SearchListToTable("tbl_navigation_role_powers", SPCommon.SPMgrQuery.RetSPQueryForOr(dttwo, "role_id", "role_id", "Text"));
-                    if (dttwothis != null && dttwothis.Rows.Count > 0)
+                    DataTable dtRoleRights = spsm.SearchListToTable("tbl_navigation_role_powers", SPCommon.SPMgrQuery.RetSPQueryForOr(dtRoles, "role_id", "role_id", "Text"));
+                    if (dtRoleRights != null && dtRoleRights.Rows.Count > 0)
                     {
-                        foreach (DataRow dra in dttwothis.Rows)
+                        foreach (DataRow dra in dtRoleRights.Rows)
                         {
-                            string strrolestyle = dra["navigation_id"].ToString();
-                            foreach (DataRow drrr in dtMenus.Rows)
+                            string strrolemenuid = dra["navigation_id"].ToString();
+                            foreach (DataRow drmenu in dtMenus.Rows)
                             {
-                                DataRow drrrme = drrr;
-                                if (strrolestyle.Equals(drrrme[strID].ToString()))
+                                if (strrolemenuid.Equals(drmenu[strID].ToString()))
                                 {
-                                    drrrme["isshow"] = dra["isshow"].ToString();
+                                    drmenu["isshow"] = dra["isshow"].ToString();
                                 }
                             }
                         }
                     }
                 }
-                if (dtMenuStyle != null && dtMenuStyle.Rows.Count > 0)
+                if (dtUserRights != null && dtUserRights.Rows.Count > 0)
                 {
-                    foreach (DataRow dr1 in dtMenuStyle.Rows)
+                    foreach (DataRow dr1 in dtUserRights.Rows)
                     {
-                        string strmenustyle = dr1["navigation_id"].ToString();
-                        foreach (DataRow drrr in dtMenus.Rows)
+                        string strusermenuid = dr1["navigation_id"].ToString();
+                        foreach (DataRow drmenu in dtMenus.Rows)
                         {
-                            DataRow drrrme = drrr;
-                            if (strmenustyle.Equals(drrrme[strID].ToString()))
+                            if (strusermenuid.Equals(drmenu[strID].ToString()))
                             {
-                                drrrme["isshow"] = dr1["isshow"].ToString();
+                                drmenu["isshow"] = dr1["isshow"].ToString();
                             }
                         }
                     }
@@ -885,31 +873,31 @@ namespace SPCommon.Menu
 
 
                 SPMenuRight gmr = new SPMenuRight();
-                DataTable dtms = gmr.SearchByUserIdAndMenuId(strloginname, strRetID, gmr.listpowersName);
-                if (dtms !=null && dtms.Rows.Count>0)
+                DataTable dtuserright = gmr.SearchByUserIdAndMenuId(strloginname, strRetID, gmr.listpowersName);
+                if (dtuserright !=null && dtuserright.Rows.Count>0)
                 {
-                    DataTable dtmsxiugai = new DataTable();
-                    dtmsxiugai.Columns.Add(strID, typeof(int));
-                    dtmsxiugai.Columns.Add("isshow", typeof(bool));
-                    DataRow newrow = dtmsxiugai.NewRow();
-                    newrow[strID] = dtms.Rows[0][strID].ToString();
+                    DataTable dtparam = new DataTable();
+                    dtparam.Columns.Add(strID, typeof(int));
+                    dtparam.Columns.Add("isshow", typeof(bool));
+                    DataRow newrow = dtparam.NewRow();
+                    newrow[strID] = dtuserright.Rows[0][strID].ToString();
                     newrow["isshow"] = true;
-                    dtmsxiugai.Rows.Add(newrow);
-                    gmr.UpdData(dtmsxiugai, gmr.listpowersName);
+                    dtparam.Rows.Add(newrow);
+                    gmr.UpdData(dtparam, gmr.listpowersName);
                 }
                 else
                 {
-                    DataTable dtmsxiugai = new DataTable();
-                    gmr.CreateTable(dtmsxiugai);
+                    DataTable dtparam = new DataTable();
+                    gmr.CreateTable(dtparam);
                     // The rights list assigns its own ID, so the column is removed before insert.
-                    dtmsxiugai.Columns.Remove(strID);
+                    dtparam.Columns.Remove(strID);
 
-                    DataRow newrow = dtmsxiugai.NewRow();
+                    DataRow newrow = dtparam.NewRow();
                     newrow["user_id"] = strloginname;
                     newrow["navigation_id"] = strRetID;
                     newrow["isshow"] = true;
-                    dtmsxiugai.Rows.Add(newrow);
-                    gmr.AddData(dtmsxiugai, gmr.listpowersName);
+                    dtparam.Rows.Add(newrow);
+                    gmr.AddData(dtparam, gmr.listpowersName);
                 }
 
 
