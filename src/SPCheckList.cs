@@ -71,7 +71,7 @@ namespace SPCommon
         /// </summary>
         protected SPList GetListByName(string listName)
         {
-            SPList sListName = null;
+            SPList list = null;
 
             try
             {
@@ -84,7 +84,7 @@ namespace SPCommon
                 {
                     if (item.Title.Equals(listName, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        sListName = item;
+                        list = item;
                         break;
                     }
                 }
@@ -93,7 +93,7 @@ namespace SPCommon
             {
             }
 
-            return sListName;
+            return list;
         }
 
 
@@ -204,7 +204,7 @@ namespace SPCommon
 
         public SPList SearchListByName(string listName)
         {
-            SPList sListName = null;
+            SPList list = null;
 
             try
             {
@@ -217,7 +217,7 @@ namespace SPCommon
                 {
                     if (item.Title.Equals(listName, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        sListName = item;
+                        list = item;
                         break;
                     }
                 }
@@ -227,7 +227,7 @@ namespace SPCommon
 
             }
 
-            return sListName;
+            return list;
         }
     }
 }

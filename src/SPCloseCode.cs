@@ -87,14 +87,14 @@ namespace SPCommon
             SPList list = web.Lists[guid];
             list.OnQuickLaunch = true;
 
-            SPField fieldwf_id = list.Fields.CreateNewField(SPFieldType.Text.ToString(), strclose_id);
-            list.Fields.Add(fieldwf_id);
+            SPField fieldclose_id = list.Fields.CreateNewField(SPFieldType.Text.ToString(), strclose_id);
+            list.Fields.Add(fieldclose_id);
             // Setting Hidden after the field is added is not followed by a field update; only the
             // list update below runs.
-            fieldwf_id.Hidden = false;
-            SPField fieldwf_name = list.Fields.CreateNewField(SPFieldType.Text.ToString(), strclose_name);
-            list.Fields.Add(fieldwf_name);
-            fieldwf_name.Hidden = false;
+            fieldclose_id.Hidden = false;
+            SPField fieldclose_name = list.Fields.CreateNewField(SPFieldType.Text.ToString(), strclose_name);
+            list.Fields.Add(fieldclose_name);
+            fieldclose_name.Hidden = false;
 
             list.Update();
             // If any step above throws, unsafe updates stay enabled on this web object.

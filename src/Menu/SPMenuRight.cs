@@ -374,9 +374,9 @@ namespace SPCommon.Menu
             SPList teamList = web.Lists[teamGuid];
             teamList.OnQuickLaunch = true;
 
-            SPField usercoloumn = teamList.Fields.CreateNewField(SPFieldType.Text.ToString(), struser_id);
-            teamList.Fields.Add(usercoloumn);
-            usercoloumn.Hidden = false;
+            SPField usercolumn = teamList.Fields.CreateNewField(SPFieldType.Text.ToString(), struser_id);
+            teamList.Fields.Add(usercolumn);
+            usercolumn.Hidden = false;
 
             SPField navigation_idcolumn = teamList.Fields.CreateNewField(SPFieldType.Text.ToString(), strnavigation_id);
             teamList.Fields.Add(navigation_idcolumn);
@@ -404,9 +404,9 @@ namespace SPCommon.Menu
             SPList teamList = web.Lists[teamGuid];
             teamList.OnQuickLaunch = true;
 
-            SPField usercoloumn = teamList.Fields.CreateNewField(SPFieldType.Text.ToString(), strrole_id);
-            teamList.Fields.Add(usercoloumn);
-            usercoloumn.Hidden = false;
+            SPField rolecolumn = teamList.Fields.CreateNewField(SPFieldType.Text.ToString(), strrole_id);
+            teamList.Fields.Add(rolecolumn);
+            rolecolumn.Hidden = false;
 
             SPField navigation_idcolumn = teamList.Fields.CreateNewField(SPFieldType.Text.ToString(), strnavigation_id);
             teamList.Fields.Add(navigation_idcolumn);

@@ -26,7 +26,7 @@ namespace SPCommon.Permission
         public static List<string> GetRoleGroupName(string wfId)
         {
 
-            List<string> arr_wf_id = new List<string>();
+            List<string> arr_role_name = new List<string>();
 
             // Any failure, including a missing list or column, yields the names gathered so far,
             // so callers cannot tell an error from an empty group set.
@@ -56,15 +56,15 @@ namespace SPCommon.Permission
                 {
                     // A null cell in RoleGroupName would throw here and drop to the catch,
                     // returning the names read before it.
-                    arr_wf_id.Add(dataTable.Rows[i][strrole_name].ToString());
+                    arr_role_name.Add(dataTable.Rows[i][strrole_name].ToString());
 
                 }
 
-                return arr_wf_id;
+                return arr_role_name;
             }
             catch
             {
-                return arr_wf_id;
+                return arr_role_name;
             }
         }
     }
